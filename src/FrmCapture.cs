@@ -350,6 +350,7 @@ namespace CCWin.SkinControl
 
             InitializeComponent();
             this.FormBorderStyle = FormBorderStyle.None;
+            this.StartPosition = FormStartPosition.Manual;
             this.Location = new System.Drawing.Point(0, 0);
             // Covers the primary screen only, matching the screenshot size.
             this.Size = new System.Drawing.Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
@@ -386,6 +387,7 @@ namespace CCWin.SkinControl
             InitializeComponent();
             _rtfText = rcTxt;
             this.FormBorderStyle = FormBorderStyle.None;
+            this.StartPosition = FormStartPosition.Manual;
             this.Location = new System.Drawing.Point(0, 0);
             this.Size = new System.Drawing.Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
             this.TopMost = true;
