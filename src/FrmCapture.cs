@@ -592,7 +592,8 @@ namespace CCWin.SkinControl
             }
             // A right release with nothing selected closes the overlay. Otherwise it drops the
             // selection, the undo history and both working bitmaps, and goes back to hover mode.
-            // The close is posted so it runs after the hook callback returns.
+            // The close is posted so it runs after the hook callback returns. It enables the form
+            // first, because Mono ignores Close on a disabled form.
             if (e.MButton == ButtonStatus.RightUp)
             {
                 
@@ -600,7 +601,7 @@ namespace CCWin.SkinControl
                 {
 
                     this.BeginInvoke(new System.Windows.Forms.MethodInvoker(
-                        () => this.Close()
+                        () => { this.Enabled = true; this.Close(); }
                     ));
                 }
                 this.Enabled = false;
