@@ -945,8 +945,11 @@ namespace CCWin.SkinControl
                 {
                     case 1:
                         // BMP output is copied to 24 bits per pixel first, so no alpha channel is
-                        // written. JPG saves the bitmap as it is.
-                        Bitmap imgCopy = _currentBitmap.Clone(new Rectangle(0, 0, _currentBitmap.Width, _currentBitmap.Height), PixelFormat.Format24bppRgb);
+                        // written. JPG saves the bitmap as it is. The copy is drawn, because
+                        // Mono's Clone keeps the source's pixel format.
+                        Bitmap imgCopy = new Bitmap(_currentBitmap.Width, _currentBitmap.Height, PixelFormat.Format24bppRgb);
+                        using (Graphics g = Graphics.FromImage(imgCopy))
+                            g.DrawImage(_currentBitmap, 0, 0, _currentBitmap.Width, _currentBitmap.Height);
                         imgCopy.Save(dialog.FileName, ImageFormat.Bmp);
                         this.Close();
                         break;
@@ -966,8 +969,9 @@ namespace CCWin.SkinControl
         private void btnOk_Click(object sender, EventArgs e)
         {
             // The result goes through the clipboard, and the rich text box, when given, pastes it
-            // from there.
-            Clipboard.SetImage(_currentBitmap);
+            // from there. It gets a copy, because Mono's clipboard keeps the image itself, which
+            // closing disposes.
+            Clipboard.SetImage(new Bitmap(_currentBitmap));
             if (_rtfText != null) _rtfText.Paste();
             this.Close();
 
@@ -977,7 +981,7 @@ namespace CCWin.SkinControl
         private void sImgProcessBox_DoubleClick(object sender, EventArgs e)
         {
 
-            Clipboard.SetImage(_currentBitmap);
+            Clipboard.SetImage(new Bitmap(_currentBitmap));
 
             if (_rtfText != null) _rtfText.Paste();
 

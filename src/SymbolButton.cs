@@ -53,6 +53,13 @@ namespace CCWin.SkinControl
             base.OnClick(e);
         }
 
+        // Each of two quick clicks is a click, as on a button: undo takes one step for each.
+        protected override void OnDoubleClick(EventArgs e)
+        {
+            OnClick(e);
+            base.OnDoubleClick(e);
+        }
+
         protected override void OnMouseEnter(EventArgs e)
         {
             _isHover = true;

@@ -94,13 +94,14 @@ namespace CCWin.Tests
             WaitFor(() => Get<Panel>("panToolBar").Visible);
         }
 
-        public void Click(string control)
+        public void Click(string field)
         {
-            Point centre = Ui(() =>
-            {
-                Control c = Get<Control>(control);
-                return c.PointToScreen(new Point(c.Width / 2, c.Height / 2));
-            });
+            Click(Get<Control>(field));
+        }
+
+        public static void Click(Control control)
+        {
+            Point centre = Ui(() => control.PointToScreen(new Point(control.Width / 2, control.Height / 2)));
             Xdo(string.Format("mousemove {0} {1} click 1", centre.X, centre.Y));
         }
 
