@@ -15,7 +15,8 @@ namespace Example
             Form chat = new Form { Text = "Chat", Width = 480, Height = 320 };
             RtfRichTextBox message = new RtfRichTextBox { Dock = DockStyle.Fill };
             chat.Controls.Add(message);
-            chat.Shown += delegate { new FrmCapture(message).Show(); };
+            message.Text = "Hello";
+            chat.Shown += delegate { Application.DoEvents(); new FrmCapture(message).Show(); };
             Application.Run(chat);
         }
     }
