@@ -103,7 +103,7 @@ namespace CCWin.Tests
         }
 
         [Fact]
-        public void TheSelectionMovesAndResizes()
+        public void TheSelectionMovesAndResizesInsideTheScreen()
         {
             using (Capture c = new Capture())
             {
@@ -115,6 +115,9 @@ namespace CCWin.Tests
                 c.Drag(349, 274, 399, 304);
                 Capture.WaitFor(() => c.Box.SelectedRectangle == new Rectangle(150, 125, 250, 180));
                 Assert.Equal(new Size(250, 180), Capture.Ui(() => c.Get<Bitmap>("_currentBitmap").Size));
+                // A move past the screen's edge stops at it.
+                c.Drag(275, 215, 1023, 215);
+                Capture.WaitFor(() => c.Box.SelectedRectangle == new Rectangle(1024 - 250, 125, 250, 180));
             }
         }
     }
