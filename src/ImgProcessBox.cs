@@ -140,6 +140,17 @@ namespace CCWin.SkinControl
             return _selectedRectangle.Contains(p) ? Inside : None;
         }
 
+        private static Cursor CursorAt(int hit)
+        {
+            return hit == None ? Cursors.Default : HandleCursors[hit];
+        }
+
+        // The rectangle between two corners, in either order.
+        private static Rectangle Span(int x1, int y1, int x2, int y2)
+        {
+            return Rectangle.FromLTRB(Math.Min(x1, x2), Math.Min(y1, y2), Math.Max(x1, x2), Math.Max(y1, y2));
+        }
+
         protected override void OnMouseDown(MouseEventArgs e)
         {
             // Takes the focus first, so a text box being edited over the box is validated.
@@ -151,7 +162,7 @@ namespace CCWin.SkinControl
                 _pressRectangle = _selectedRectangle;
                 _pressHit = HitTest(e.Location);
                 _isDrawing = IsChanged && !IsDrawed;
-                Cursor = _pressHit == None ? Cursors.Default : HandleCursors[_pressHit];
+                Cursor = CursorAt(_pressHit);
             }
             base.OnMouseDown(e);
         }
@@ -163,13 +174,11 @@ namespace CCWin.SkinControl
             int dx = p.X - _pressPoint.X, dy = p.Y - _pressPoint.Y;
             if (e.Button != MouseButtons.Left)
             {
-                int hit = HitTest(e.Location);
-                Cursor = hit == None ? Cursors.Default : HandleCursors[hit];
+                Cursor = CursorAt(HitTest(e.Location));
             }
             else if (_isDrawing && p != _pressPoint)
             {
-                _selectedRectangle = Rectangle.FromLTRB(Math.Min(p.X, _pressPoint.X), Math.Min(p.Y, _pressPoint.Y),
-                    Math.Max(p.X, _pressPoint.X), Math.Max(p.Y, _pressPoint.Y));
+                _selectedRectangle = Span(p.X, p.Y, _pressPoint.X, _pressPoint.Y);
             }
             else if (_pressHit == Inside)
             {
@@ -188,8 +197,7 @@ namespace CCWin.SkinControl
                 if (i >= 2 && i <= 4) right += dx;
                 if (i <= 2) top += dy;
                 if (i >= 4 && i <= 6) bottom += dy;
-                _selectedRectangle = Rectangle.FromLTRB(Math.Min(left, right), Math.Min(top, bottom),
-                    Math.Max(left, right), Math.Max(top, bottom));
+                _selectedRectangle = Span(left, top, right, bottom);
             }
             Invalidate();
             base.OnMouseMove(e);
