@@ -109,6 +109,15 @@ namespace CCWin.Tests
         {
             // Mono ignores Close on a disabled form.
             Ui(() => { if (!Form.IsDisposed) { Form.Enabled = true; Form.Close(); } return 0; });
+            // Mono keeps its own record of the buttons held, and drops a release that comes after
+            // the window that got the press has closed, as when a right release closes the form.
+            // Clearing it lets the next test start with no button held.
+            Ui(() =>
+            {
+                typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11")
+                    .GetField("MouseState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, MouseButtons.None);
+                return 0;
+            });
         }
     }
 }
