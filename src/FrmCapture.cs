@@ -420,6 +420,7 @@ namespace CCWin.SkinControl
             if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
             if (_currentBitmap != null) _currentBitmap.Dispose();
 
+            foreach (Bitmap bmp in _listBitmap) bmp.Dispose();
             _listBitmap.Clear();
             sImgProcessBox.ReleaseResources();
 
@@ -608,7 +609,10 @@ namespace CCWin.SkinControl
                 sImgProcessBox.ClearDraw();
                 sImgProcessBox.CanReset = true;
                 sImgProcessBox.IsChanged = false;
+                foreach (Bitmap bmp in _listBitmap) bmp.Dispose();
                 _listBitmap.Clear();
+                if (_currentBitmap != null) _currentBitmap.Dispose();
+                if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
                 _currentBitmap = null;
                 _currentLayerBitmap = null;
                 UnCheckedToolIsLayer();
@@ -801,6 +805,8 @@ namespace CCWin.SkinControl
             {
                 HideRestTools();
                 panToolBar.Visible = true;
+                if (_currentBitmap != null) _currentBitmap.Dispose();
+                if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
                 _currentBitmap = sImgProcessBox.GetResultBitmap();
                 _currentLayerBitmap = new Bitmap(_currentBitmap.Width, _currentBitmap.Height);
             }
@@ -810,6 +816,7 @@ namespace CCWin.SkinControl
                 if (pt != e.Location)
                 {
 
+                    if (_currentBitmap != null) _currentBitmap.Dispose();
                     _currentBitmap = sImgProcessBox.GetResultBitmap();
 
                 }
@@ -884,7 +891,7 @@ namespace CCWin.SkinControl
             if (btnMiddle.isActive) temp = 12;
             if (btnMid.isActive) temp = 14;
 
-            if (txtText.Font.Height == temp) return;
+            if (txtText.Font.Size == temp) return;
             txtText.Font = new Font(this.Font.FontFamily, temp);
         }
 
@@ -951,6 +958,7 @@ namespace CCWin.SkinControl
                         using (Graphics g = Graphics.FromImage(imgCopy))
                             g.DrawImage(_currentBitmap, 0, 0, _currentBitmap.Width, _currentBitmap.Height);
                         imgCopy.Save(dialog.FileName, ImageFormat.Bmp);
+                        imgCopy.Dispose();
                         this.Close();
                         break;
 
