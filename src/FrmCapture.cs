@@ -21,8 +21,8 @@ namespace CCWin.SkinControl
         private System.ComponentModel.IContainer components;
         private Panel panToolBar;
         private SymbolButton btnOk;
-        private SymbolButton btnSizeAll;
-        private SymbolButton btnLarge;
+        private SymbolButton btnRect;
+        private SymbolButton btnEllipse;
         private SymbolButton btnBrush;
         private SymbolButton btnArrow;
         private SymbolButton btnCancel;
@@ -32,11 +32,11 @@ namespace CCWin.SkinControl
         private PictureBox separator;
         private PictureBox separator2;
         private ImgProcessBox sImgProcessBox;
-        private Panel panel1;
-        private SymbolButton btnDown;
-        private SymbolButton btnMid;
+        private Panel panSizeColor;
+        private SymbolButton btnSmall;
+        private SymbolButton btnLarge;
         private SymbolButton btnMiddle;
-        private FontComboBox cbFontSize;
+        private FontComboBox cbColor;
         private TextBox txtText;
         private Timer timer;
         private RtfRichTextBox _rtfText;
@@ -77,20 +77,20 @@ namespace CCWin.SkinControl
             this.btnCancel = new CCWin.SkinControl.SymbolButton();
             this.btnBrush = new CCWin.SkinControl.SymbolButton();
             this.btnArrow = new CCWin.SkinControl.SymbolButton();
-            this.btnLarge = new CCWin.SkinControl.SymbolButton();
-            this.btnSizeAll = new CCWin.SkinControl.SymbolButton();
+            this.btnEllipse = new CCWin.SkinControl.SymbolButton();
+            this.btnRect = new CCWin.SkinControl.SymbolButton();
             this.sImgProcessBox = new CCWin.SkinControl.ImgProcessBox();
-            this.panel1 = new System.Windows.Forms.Panel();
-            this.btnDown = new CCWin.SkinControl.SymbolButton();
-            this.btnMid = new CCWin.SkinControl.SymbolButton();
+            this.panSizeColor = new System.Windows.Forms.Panel();
+            this.btnSmall = new CCWin.SkinControl.SymbolButton();
+            this.btnLarge = new CCWin.SkinControl.SymbolButton();
             this.btnMiddle = new CCWin.SkinControl.SymbolButton();
-            this.cbFontSize = new CCWin.SkinControl.FontComboBox();
+            this.cbColor = new CCWin.SkinControl.FontComboBox();
             this.txtText = new System.Windows.Forms.TextBox();
             this.timer = new System.Windows.Forms.Timer(this.components);
             this.panToolBar.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.separator2)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.separator)).BeginInit();
-            this.panel1.SuspendLayout();
+            this.panSizeColor.SuspendLayout();
             this.SuspendLayout();
             // 
             // panToolBar
@@ -104,8 +104,8 @@ namespace CCWin.SkinControl
             this.panToolBar.Controls.Add(this.btnText);
             this.panToolBar.Controls.Add(this.btnBrush);
             this.panToolBar.Controls.Add(this.btnArrow);
-            this.panToolBar.Controls.Add(this.btnLarge);
-            this.panToolBar.Controls.Add(this.btnSizeAll);
+            this.panToolBar.Controls.Add(this.btnEllipse);
+            this.panToolBar.Controls.Add(this.btnRect);
             this.panToolBar.Location = new System.Drawing.Point(12, 83);
             this.panToolBar.Name = "panToolBar";
             this.panToolBar.Size = new System.Drawing.Size(294, 25);
@@ -212,27 +212,27 @@ namespace CCWin.SkinControl
             this.btnArrow.Size = new System.Drawing.Size(21, 21);
             this.btnArrow.TabIndex = 2;
             // 
-            // btnLarge
+            // btnEllipse
             // 
-            this.btnLarge.Image = global::CCWin.Properties.Resources.ellips;
-            this.btnLarge.isActive = false;
-            this.btnLarge.isSelectable = true;
-            this.btnLarge.isShowBorder = false;
-            this.btnLarge.Location = new System.Drawing.Point(30, 3);
-            this.btnLarge.Name = "btnLarge";
-            this.btnLarge.Size = new System.Drawing.Size(21, 21);
-            this.btnLarge.TabIndex = 1;
+            this.btnEllipse.Image = global::CCWin.Properties.Resources.ellips;
+            this.btnEllipse.isActive = false;
+            this.btnEllipse.isSelectable = true;
+            this.btnEllipse.isShowBorder = false;
+            this.btnEllipse.Location = new System.Drawing.Point(30, 3);
+            this.btnEllipse.Name = "btnEllipse";
+            this.btnEllipse.Size = new System.Drawing.Size(21, 21);
+            this.btnEllipse.TabIndex = 1;
             // 
-            // btnSizeAll
+            // btnRect
             // 
-            this.btnSizeAll.Image = global::CCWin.Properties.Resources.rect;
-            this.btnSizeAll.isActive = false;
-            this.btnSizeAll.isSelectable = true;
-            this.btnSizeAll.isShowBorder = false;
-            this.btnSizeAll.Location = new System.Drawing.Point(3, 3);
-            this.btnSizeAll.Name = "btnSizeAll";
-            this.btnSizeAll.Size = new System.Drawing.Size(21, 21);
-            this.btnSizeAll.TabIndex = 0;
+            this.btnRect.Image = global::CCWin.Properties.Resources.rect;
+            this.btnRect.isActive = false;
+            this.btnRect.isSelectable = true;
+            this.btnRect.isShowBorder = false;
+            this.btnRect.Location = new System.Drawing.Point(3, 3);
+            this.btnRect.Name = "btnRect";
+            this.btnRect.Size = new System.Drawing.Size(21, 21);
+            this.btnRect.TabIndex = 0;
             // 
             // sImgProcessBox
             // 
@@ -253,38 +253,38 @@ namespace CCWin.SkinControl
             this.sImgProcessBox.MouseMove += new System.Windows.Forms.MouseEventHandler(this.sImgProcessBox_MouseMove);
             this.sImgProcessBox.MouseUp += new System.Windows.Forms.MouseEventHandler(this.sImgProcessBox_MouseUp);
             // 
-            // panel1
+            // panSizeColor
             // 
-            this.panel1.Controls.Add(this.btnDown);
-            this.panel1.Controls.Add(this.btnMid);
-            this.panel1.Controls.Add(this.btnMiddle);
-            this.panel1.Controls.Add(this.cbFontSize);
-            this.panel1.Location = new System.Drawing.Point(12, 114);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(250, 32);
-            this.panel1.TabIndex = 2;
+            this.panSizeColor.Controls.Add(this.btnSmall);
+            this.panSizeColor.Controls.Add(this.btnLarge);
+            this.panSizeColor.Controls.Add(this.btnMiddle);
+            this.panSizeColor.Controls.Add(this.cbColor);
+            this.panSizeColor.Location = new System.Drawing.Point(12, 114);
+            this.panSizeColor.Name = "panSizeColor";
+            this.panSizeColor.Size = new System.Drawing.Size(250, 32);
+            this.panSizeColor.TabIndex = 2;
             // 
-            // btnDown
+            // btnSmall
             // 
-            this.btnDown.Image = ((System.Drawing.Image)(CCWin.Properties.Resources.small));
-            this.btnDown.isActive = true;
-            this.btnDown.isSelectable = true;
-            this.btnDown.isShowBorder = true;
-            this.btnDown.Location = new System.Drawing.Point(3, 6);
-            this.btnDown.Name = "btnDown";
-            this.btnDown.Size = new System.Drawing.Size(21, 21);
-            this.btnDown.TabIndex = 4;
+            this.btnSmall.Image = ((System.Drawing.Image)(CCWin.Properties.Resources.small));
+            this.btnSmall.isActive = true;
+            this.btnSmall.isSelectable = true;
+            this.btnSmall.isShowBorder = true;
+            this.btnSmall.Location = new System.Drawing.Point(3, 6);
+            this.btnSmall.Name = "btnSmall";
+            this.btnSmall.Size = new System.Drawing.Size(21, 21);
+            this.btnSmall.TabIndex = 4;
             // 
-            // btnMid
+            // btnLarge
             // 
-            this.btnMid.Image = global::CCWin.Properties.Resources.large;
-            this.btnMid.isActive = false;
-            this.btnMid.isSelectable = true;
-            this.btnMid.isShowBorder = true;
-            this.btnMid.Location = new System.Drawing.Point(57, 6);
-            this.btnMid.Name = "btnMid";
-            this.btnMid.Size = new System.Drawing.Size(21, 21);
-            this.btnMid.TabIndex = 3;
+            this.btnLarge.Image = global::CCWin.Properties.Resources.large;
+            this.btnLarge.isActive = false;
+            this.btnLarge.isSelectable = true;
+            this.btnLarge.isShowBorder = true;
+            this.btnLarge.Location = new System.Drawing.Point(57, 6);
+            this.btnLarge.Name = "btnLarge";
+            this.btnLarge.Size = new System.Drawing.Size(21, 21);
+            this.btnLarge.TabIndex = 3;
             // 
             // btnMiddle
             // 
@@ -297,13 +297,13 @@ namespace CCWin.SkinControl
             this.btnMiddle.Size = new System.Drawing.Size(21, 21);
             this.btnMiddle.TabIndex = 2;
             // 
-            // cbFontSize
+            // cbColor
             // 
-            this.cbFontSize.Location = new System.Drawing.Point(85, 0);
-            this.cbFontSize.Name = "cbFontSize";
-            this.cbFontSize.Size = new System.Drawing.Size(165, 35);
-            this.cbFontSize.TabIndex = 0;
-            this.cbFontSize.Text = "字体大小";
+            this.cbColor.Location = new System.Drawing.Point(85, 0);
+            this.cbColor.Name = "cbColor";
+            this.cbColor.Size = new System.Drawing.Size(165, 35);
+            this.cbColor.TabIndex = 0;
+            this.cbColor.Text = "字体大小";
             // 
             // txtText
             // 
@@ -326,7 +326,7 @@ namespace CCWin.SkinControl
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(363, 247);
             this.Controls.Add(this.txtText);
-            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.panSizeColor);
             this.Controls.Add(this.panToolBar);
             this.Controls.Add(this.sImgProcessBox);
             this.Cursor = System.Windows.Forms.Cursors.Default;
@@ -337,7 +337,7 @@ namespace CCWin.SkinControl
             this.panToolBar.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.separator2)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.separator)).EndInit();
-            this.panel1.ResumeLayout(false);
+            this.panSizeColor.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -509,26 +509,26 @@ namespace CCWin.SkinControl
         private void RestToolls()
         {
             panToolBar.Visible = false;
-            panel1.Visible = false;
+            panSizeColor.Visible = false;
             panToolBar.BackColor = Color.White;
-            panel1.BackColor = Color.White;
+            panSizeColor.BackColor = Color.White;
             // btnOk is the rightmost and lowest button, so the toolbar fits all buttons with a 3
             // pixel margin.
             this.panToolBar.Height = this.btnOk.Bottom + 3;
             this.panToolBar.Width = this.btnOk.Right + 3;
-            this.panel1.Height = this.cbFontSize.Height;
+            this.panSizeColor.Height = this.cbColor.Height;
 
             // RestToolls runs once from Load, so these handlers are attached once.
             panToolBar.Paint += delegate (object sender, PaintEventArgs e)
             {
                 e.Graphics.DrawRectangle(Pens.SteelBlue, 0, 0, this.panToolBar.Width - 1, this.panToolBar.Height - 1);
             };
-            panel1.Paint += delegate (object sender, PaintEventArgs e)
+            panSizeColor.Paint += delegate (object sender, PaintEventArgs e)
             {
-                e.Graphics.DrawRectangle(Pens.SteelBlue, 0, 0, this.panel1.Width - 1, this.panel1.Height - 1);
+                e.Graphics.DrawRectangle(Pens.SteelBlue, 0, 0, this.panSizeColor.Width - 1, this.panSizeColor.Height - 1);
             };
-            this.btnSizeAll.Click += new EventHandler(this.ToolBar_Click);
-            this.btnLarge.Click += new EventHandler(this.ToolBar_Click);
+            this.btnRect.Click += new EventHandler(this.ToolBar_Click);
+            this.btnEllipse.Click += new EventHandler(this.ToolBar_Click);
             this.btnArrow.Click += new EventHandler(this.ToolBar_Click);
             this.btnBrush.Click += new EventHandler(this.ToolBar_Click);
             this.btnText.Click += new EventHandler(this.ToolBar_Click);
@@ -542,7 +542,7 @@ namespace CCWin.SkinControl
             this.txtText.Visible = false;
             this.txtText.ForeColor = Color.Red;
 
-            this.cbFontSize.ColorChangedEvent += cbFontSize_ColorChangedEvent;
+            this.cbColor.ColorChangedEvent += cbFontSize_ColorChangedEvent;
 
            
         }
@@ -617,7 +617,7 @@ namespace CCWin.SkinControl
                 _currentLayerBitmap = null;
                 UnCheckedToolIsLayer();
                 panToolBar.Visible = false;
-                panel1.Visible = false;
+                panSizeColor.Visible = false;
             }
             // In hover mode the selection snaps to the window under the pointer.
             if (!this.Enabled)
@@ -634,8 +634,8 @@ namespace CCWin.SkinControl
             // The size and colour panel shows only while the clicked tool is active. During that
             // time the selection cannot be reset. Otherwise it can be reset only when nothing has
             // been committed.
-            panel1.Visible = ((SymbolButton)sender).isActive;
-            if (panel1.Visible)
+            panSizeColor.Visible = ((SymbolButton)sender).isActive;
+            if (panSizeColor.Visible)
                 sImgProcessBox.CanReset = false;
             else
                 sImgProcessBox.CanReset = _listBitmap.Count == 0;
@@ -730,19 +730,19 @@ namespace CCWin.SkinControl
             {
                 using (Graphics g = Graphics.FromImage(_currentLayerBitmap))
                 {
-                    // Pen width follows the size buttons: 1, 3 or 5. btnMid wins if both it and
+                    // Pen width follows the size buttons: 1, 3 or 5. btnLarge wins if both it and
                     // btnMiddle are active.
                     int size=1;
                     //判断所选的画笔的类型
                     if (btnMiddle.isActive) size = 3;
-                    if (btnMid.isActive) size = 5;
+                    if (btnLarge.isActive) size = 5;
 
-                    Pen pen = new Pen(cbFontSize.getcolor(), size);
+                    Pen pen = new Pen(cbColor.getcolor(), size);
 
                     //重绘临时显示的那层图
                     g.SmoothingMode = SmoothingMode.HighQuality;
 
-                    if (btnSizeAll.isActive)
+                    if (btnRect.isActive)
                     {
                         // Normalises to the top-left corner, because DrawRectangle takes a
                         // positive width and height. For example, pt (100,50) and e (60,80) give
@@ -756,7 +756,7 @@ namespace CCWin.SkinControl
                         g.DrawRectangle(pen, x - sImgProcessBox.SelectedRectangle.Left, y - sImgProcessBox.SelectedRectangle.Top, Math.Abs(e.X - pt.X), Math.Abs(e.Y - pt.Y));
                         sImgProcessBox.Invalidate();
                     }
-                    if (btnLarge.isActive)
+                    if (btnEllipse.isActive)
                     {
                         g.Clear(Color.Transparent);
                         g.DrawEllipse(pen, pt.X - sImgProcessBox.SelectedRectangle.Left, pt.Y - sImgProcessBox.SelectedRectangle.Top, e.X - pt.X, e.Y - pt.Y);
@@ -872,7 +872,7 @@ namespace CCWin.SkinControl
 
 
 
-                SolidBrush sb = new SolidBrush(cbFontSize.getcolor());
+                SolidBrush sb = new SolidBrush(cbColor.getcolor());
                 g.DrawString(txtText.Text, txtText.Font, sb, txtText.Left - sImgProcessBox.SelectedRectangle.Left, txtText.Top - sImgProcessBox.SelectedRectangle.Top);
                 sb.Dispose();
 
@@ -889,7 +889,7 @@ namespace CCWin.SkinControl
             // Text size follows the size buttons: 10, 12 or 14 points.
             int temp = 10;
             if (btnMiddle.isActive) temp = 12;
-            if (btnMid.isActive) temp = 14;
+            if (btnLarge.isActive) temp = 14;
 
             if (txtText.Font.Size == temp) return;
             txtText.Font = new Font(this.Font.FontFamily, temp);
@@ -932,7 +932,7 @@ namespace CCWin.SkinControl
                 sImgProcessBox.ClearDraw();
                 sImgProcessBox.IsChanged = false;
                 panToolBar.Visible = false;
-                panel1.Visible = false;
+                panSizeColor.Visible = false;
             }
 
         }
@@ -1097,7 +1097,7 @@ namespace CCWin.SkinControl
         {
             int xPt = sImgProcessBox.SelectedRectangle.Left;
             int yPt = sImgProcessBox.SelectedRectangle.Bottom + 5;
-            int hei = panel1.Visible ? panel1.Height + 2 : 0;
+            int hei = panSizeColor.Visible ? panSizeColor.Height + 2 : 0;
             // The toolbar goes 5 pixels below the selection. If it would reach the bottom edge it
             // moves above the selection, and if that passes the top edge it goes inside the
             // selection's top. For example, with a form height of 768, a selection bottom of 750
@@ -1124,26 +1124,26 @@ namespace CCWin.SkinControl
                 xPt = this.Width - panToolBar.Width - 5;
             }
             panToolBar.Left = xPt;
-            panel1.Left = xPt;
+            panSizeColor.Left = xPt;
 
             panToolBar.Top = yPt;
             // The panel goes above the toolbar when the toolbar sits above the selection, and
             // below it otherwise.
-            panel1.Top = sImgProcessBox.SelectedRectangle.Top > yPt ? yPt - hei : panToolBar.Bottom + 2;
+            panSizeColor.Top = sImgProcessBox.SelectedRectangle.Top > yPt ? yPt - hei : panToolBar.Bottom + 2;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsCaptureUnselected()
         {
             // True when any drawing tool is active.
-            return btnSizeAll.isActive || btnLarge.isActive || btnArrow.isActive || btnBrush.isActive || btnText.isActive;
+            return btnRect.isActive || btnEllipse.isActive || btnArrow.isActive || btnBrush.isActive || btnText.isActive;
         }
 
         //将当前选择的层改为未选择
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnCheckedToolIsLayer()
         {
-            btnSizeAll.isActive = btnLarge.isActive = btnArrow.isActive = btnBrush.isActive = btnText.isActive = false;
+            btnRect.isActive = btnEllipse.isActive = btnArrow.isActive = btnBrush.isActive = btnText.isActive = false;
         }
 
         //保存当前的图片

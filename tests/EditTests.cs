@@ -22,7 +22,7 @@ namespace CCWin.Tests
         // of the result.
         private static void DrawRectangle(Capture c, params string[] panelClicks)
         {
-            c.Click("btnSizeAll");
+            c.Click("btnRect");
             foreach (string control in panelClicks) c.Click(control);
             c.Drag(150, 150, 250, 200);
             Capture.WaitFor(() => c.Get<System.Collections.IList>("_listBitmap").Count == 1);
@@ -34,8 +34,8 @@ namespace CCWin.Tests
             using (Capture c = new Capture())
             {
                 c.Select(Region);
-                DrawRectangle(c, "btnMid", "cbFontSize");
-                Color colour = Capture.Ui(() => c.Get<FontComboBox>("cbFontSize").getcolor());
+                DrawRectangle(c, "btnLarge", "cbColor");
+                Color colour = Capture.Ui(() => c.Get<FontComboBox>("cbColor").getcolor());
                 Assert.NotEqual(Color.Red, colour);
                 Bitmap result = Result(c);
                 // The large size draws five pixels wide around the edge.
