@@ -365,7 +365,7 @@ namespace CCWin.SkinControl
             this.FormClosing += delegate (object sender, FormClosingEventArgs e)
             {
                 mh.UnLoadHook();
-                Destory();
+                Destroy();
             };
             this.sImgProcessBox.MouseLeave += delegate (object sender, EventArgs e)
             {
@@ -399,7 +399,7 @@ namespace CCWin.SkinControl
             this.FormClosing += delegate (object sender, FormClosingEventArgs e)
             {
                 mh.UnLoadHook();
-                Destory();
+                Destroy();
             };
             this.sImgProcessBox.MouseLeave += delegate (object sender, EventArgs e)
             {
@@ -414,7 +414,7 @@ namespace CCWin.SkinControl
 
         //销毁方法
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Destory()
+        private void Destroy()
         {
             // The working bitmaps are disposed here when the form closes.
             if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
@@ -506,7 +506,7 @@ namespace CCWin.SkinControl
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RestToolls()
+        private void InitToolBars()
         {
             panToolBar.Visible = false;
             panSizeColor.Visible = false;
@@ -518,7 +518,7 @@ namespace CCWin.SkinControl
             this.panToolBar.Width = this.btnOk.Right + 3;
             this.panSizeColor.Height = this.cbColor.Height;
 
-            // RestToolls runs once from Load, so these handlers are attached once.
+            // InitToolBars runs once from Load, so these handlers are attached once.
             panToolBar.Paint += delegate (object sender, PaintEventArgs e)
             {
                 e.Graphics.DrawRectangle(Pens.SteelBlue, 0, 0, this.panToolBar.Width - 1, this.panToolBar.Height - 1);
@@ -554,10 +554,10 @@ namespace CCWin.SkinControl
            
             // Load runs before the form is first shown, so the screen grab below does not contain
             // the overlay itself.
-            RestToolls();
+            InitToolBars();
             sImgProcessBox.Bitmap = GetScreenAreaImage();
             mh.SetHook();
-            mh.MHookEvent += new MouseHook.MHookEventHandler(this.Shot);
+            mh.MHookEvent += new MouseHook.MHookEventHandler(this.mh_MHookEvent);
             sImgProcessBox.IsChanged = false;
             // Posted rather than set directly, so it runs after Load finishes and the overlay
             // starts disabled. Enabled works as the mode flag: false means hovering to pick a
@@ -576,7 +576,7 @@ namespace CCWin.SkinControl
 
         //截屏
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Shot(object sender, MHookEventArgs e)
+        private void mh_MHookEvent(object sender, MHookEventArgs e)
         {
            
             // While disabled the form gets no mouse events, so this global hook callback is what
@@ -615,7 +615,7 @@ namespace CCWin.SkinControl
                 if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
                 _currentBitmap = null;
                 _currentLayerBitmap = null;
-                UnCheckedToolIsLayer();
+                UncheckTools();
                 panToolBar.Visible = false;
                 panSizeColor.Visible = false;
             }
@@ -640,7 +640,7 @@ namespace CCWin.SkinControl
             else
                 sImgProcessBox.CanReset = _listBitmap.Count == 0;
 
-            HideRestTools();
+            PlaceToolBars();
         }
 
         //窗口重绘时重绘底图
@@ -671,7 +671,7 @@ namespace CCWin.SkinControl
             }
             // Drawing starts only with the left button, an existing selection and one drawing tool
             // active.
-            if (e.Button == MouseButtons.Left && sImgProcessBox.IsDrawed && IsCaptureUnselected())
+            if (e.Button == MouseButtons.Left && sImgProcessBox.IsDrawed && IsAnyToolActive())
             {
 
                 if (sImgProcessBox.SelectedRectangle.Contains(e.Location))
@@ -707,7 +707,7 @@ namespace CCWin.SkinControl
         {
             endmousePoint = e.Location;
 
-            if (sImgProcessBox.SelectedRectangle.Contains(e.Location) && IsCaptureUnselected() && sImgProcessBox.IsDrawed)
+            if (sImgProcessBox.SelectedRectangle.Contains(e.Location) && IsAnyToolActive() && sImgProcessBox.IsDrawed)
             {
                 this.Cursor = Cursors.Cross;
 
@@ -720,7 +720,7 @@ namespace CCWin.SkinControl
             if (sImgProcessBox.IsMoving && panToolBar.Visible)
             {
 
-                HideRestTools();
+                PlaceToolBars();
             }
 
 
@@ -803,7 +803,7 @@ namespace CCWin.SkinControl
             }
             else if (!panToolBar.Visible)
             {
-                HideRestTools();
+                PlaceToolBars();
                 panToolBar.Visible = true;
                 if (_currentBitmap != null) _currentBitmap.Dispose();
                 if (_currentLayerBitmap != null) _currentLayerBitmap.Dispose();
@@ -922,7 +922,7 @@ namespace CCWin.SkinControl
                 sImgProcessBox.Invalidate();
 
                 // Reset is allowed only with an empty history and no drawing tool active.
-                sImgProcessBox.CanReset = _listBitmap.Count == 0 && !IsCaptureUnselected();
+                sImgProcessBox.CanReset = _listBitmap.Count == 0 && !IsAnyToolActive();
             }
 
             else
@@ -945,7 +945,7 @@ namespace CCWin.SkinControl
             dialog.Filter = "位图(*.BMP)|*.BMP|JPG(*.jpg)|*.jpg";
             dialog.FilterIndex = 1;
 
-            dialog.FileName = "img_" + DateTime();
+            dialog.FileName = "img_" + GetTimeStamp();
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 switch (dialog.FilterIndex)
@@ -1093,7 +1093,7 @@ namespace CCWin.SkinControl
 
         //div工具栏显示位置控制
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void HideRestTools()
+        private void PlaceToolBars()
         {
             int xPt = sImgProcessBox.SelectedRectangle.Left;
             int yPt = sImgProcessBox.SelectedRectangle.Bottom + 5;
@@ -1133,7 +1133,7 @@ namespace CCWin.SkinControl
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsCaptureUnselected()
+        private bool IsAnyToolActive()
         {
             // True when any drawing tool is active.
             return btnRect.isActive || btnEllipse.isActive || btnArrow.isActive || btnBrush.isActive || btnText.isActive;
@@ -1141,7 +1141,7 @@ namespace CCWin.SkinControl
 
         //将当前选择的层改为未选择
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UnCheckedToolIsLayer()
+        private void UncheckTools()
         {
             btnRect.isActive = btnEllipse.isActive = btnArrow.isActive = btnBrush.isActive = btnText.isActive = false;
         }
@@ -1163,10 +1163,9 @@ namespace CCWin.SkinControl
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string DateTime()
+        private string GetTimeStamp()
         {
-            // Fully qualified, because this class has a method named DateTime.
-            DateTime now = System.DateTime.Now;
+            DateTime now = DateTime.Now;
             // Drops "/" and ":" because file names cannot contain them. Other separators in the
             // culture's format stay.
             return now.Date.ToShortDateString().Replace("/", "") + "_" + now.ToLongTimeString().Replace(":", "");
