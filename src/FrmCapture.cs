@@ -266,7 +266,7 @@ namespace CCWin.SkinControl
             // 
             // btnSmall
             // 
-            this.btnSmall.Image = ((System.Drawing.Image)(CCWin.Properties.Resources.small));
+            this.btnSmall.Image = global::CCWin.Properties.Resources.small;
             this.btnSmall.isActive = true;
             this.btnSmall.isSelectable = true;
             this.btnSmall.isShowBorder = true;
@@ -768,14 +768,13 @@ namespace CCWin.SkinControl
                         // A filled 4 by 4 arrow head, scaled by the pen width.
                         AdjustableArrowCap bigArrow = new AdjustableArrowCap(4, 4, true);//箭头的一些属性设置 
                         pen.CustomEndCap = bigArrow;
-                        g.DrawLine(pen, (Point)((Size)pt - (Size)sImgProcessBox.SelectedRectangle.Location), (Point)((Size)endmousePoint - (Size)sImgProcessBox.SelectedRectangle.Location));
+                        g.DrawLine(pen, pt - (Size)sImgProcessBox.SelectedRectangle.Location, endmousePoint - (Size)sImgProcessBox.SelectedRectangle.Location);
                         sImgProcessBox.Invalidate();
                     }
                     if (btnBrush.isActive)
                     {
-                        Point pt2 = (Point)((Size)pt - (Size)sImgProcessBox.SelectedRectangle.Location);
                         pen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
-                        g.DrawLine(pen, pt2, (Point)((Size)e.Location - (Size)sImgProcessBox.SelectedRectangle.Location));
+                        g.DrawLine(pen, pt - (Size)sImgProcessBox.SelectedRectangle.Location, e.Location - (Size)sImgProcessBox.SelectedRectangle.Location);
                         // Moving the anchor makes each move draw one segment from the previous
                         // point.
                         pt = e.Location;
@@ -887,12 +886,12 @@ namespace CCWin.SkinControl
         private void txtText_Resize(object sender, EventArgs e)
         {
             // Text size follows the size buttons: 10, 12 or 14 points.
-            int temp = 10;
-            if (btnMiddle.isActive) temp = 12;
-            if (btnLarge.isActive) temp = 14;
+            int fontSize = 10;
+            if (btnMiddle.isActive) fontSize = 12;
+            if (btnLarge.isActive) fontSize = 14;
 
-            if (txtText.Font.Size == temp) return;
-            txtText.Font = new Font(this.Font.FontFamily, temp);
+            if (txtText.Font.Size == fontSize) return;
+            txtText.Font = new Font(this.Font.FontFamily, fontSize);
         }
 
 
@@ -1015,8 +1014,7 @@ namespace CCWin.SkinControl
         private void GetUnderneathRect()
         {
             // 获取当前鼠标指针的坐标
-            NativeMethods.Point pt;
-            pt = new NativeMethods.Point();
+            NativeMethods.Point pt = new NativeMethods.Point();
             pt.x = Control.MousePosition.X;
             pt.y = Control.MousePosition.Y;
             // 获取当前鼠标指针所在点的窗口句柄
@@ -1027,8 +1025,7 @@ namespace CCWin.SkinControl
             if (WindowUnderCursor != IntPtr.Zero)
             {
                 // 如果窗口句柄有效则循环取得当前鼠标指针所在控件的句柄
-                IntPtr ctrlWindow;
-                ctrlWindow = WindowUnderCursor;
+                IntPtr ctrlWindow = WindowUnderCursor;
                 // Walks down from the top-level window to the deepest child under the pointer. It
                 // stops when no child is found or a window returns itself.
                 while (true)
@@ -1046,8 +1043,7 @@ namespace CCWin.SkinControl
                     pt.y = Control.MousePosition.Y;
                 }
 
-                RECT rct;
-                rct = new RECT();
+                RECT rct = new RECT();
                 // 获取控件窗口的坐标
                 NativeMethods.GetWindowRect(WindowUnderCursor, ref rct);
 
@@ -1097,16 +1093,16 @@ namespace CCWin.SkinControl
         {
             int xPt = sImgProcessBox.SelectedRectangle.Left;
             int yPt = sImgProcessBox.SelectedRectangle.Bottom + 5;
-            int hei = panSizeColor.Visible ? panSizeColor.Height + 2 : 0;
+            int panelHeight = panSizeColor.Visible ? panSizeColor.Height + 2 : 0;
             // The toolbar goes 5 pixels below the selection. If it would reach the bottom edge it
             // moves above the selection, and if that passes the top edge it goes inside the
             // selection's top. For example, with a form height of 768, a selection bottom of 750
             // and a toolbar height of 27, 755+27 ≥ 768, so it moves above.
-            if (yPt + panToolBar.Height + hei >= this.Height)
+            if (yPt + panToolBar.Height + panelHeight >= this.Height)
             {
                 yPt = sImgProcessBox.SelectedRectangle.Top - panToolBar.Height - 10 - sImgProcessBox.Font.Height;
             }
-            if (yPt - hei <= 0)
+            if (yPt - panelHeight <= 0)
             {
                 if (sImgProcessBox.SelectedRectangle.Top - 5 - sImgProcessBox.Font.Height >= 0)
                 {
@@ -1129,7 +1125,7 @@ namespace CCWin.SkinControl
             panToolBar.Top = yPt;
             // The panel goes above the toolbar when the toolbar sits above the selection, and
             // below it otherwise.
-            panSizeColor.Top = sImgProcessBox.SelectedRectangle.Top > yPt ? yPt - hei : panToolBar.Bottom + 2;
+            panSizeColor.Top = sImgProcessBox.SelectedRectangle.Top > yPt ? yPt - panelHeight : panToolBar.Bottom + 2;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1158,8 +1154,7 @@ namespace CCWin.SkinControl
             }
             // A clone, so later drawing on _currentBitmap does not change this history entry. Each
             // undo step holds a full-size copy.
-            Bitmap tempTrue = _currentBitmap.Clone(new Rectangle(0, 0, _currentBitmap.Width, _currentBitmap.Height), _currentBitmap.PixelFormat);
-            _listBitmap.Add(tempTrue);
+            _listBitmap.Add(_currentBitmap.Clone(new Rectangle(0, 0, _currentBitmap.Width, _currentBitmap.Height), _currentBitmap.PixelFormat));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
