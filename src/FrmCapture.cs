@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 
 using CCWin.Win32;
-using CCWin.SkinControl;
 using CCWin.Win32.Struct;
 
 namespace CCWin.SkinControl
@@ -51,7 +48,6 @@ namespace CCWin.SkinControl
         private Bitmap _currentBitmap;
         private Bitmap _currentLayerBitmap;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -63,7 +59,6 @@ namespace CCWin.SkinControl
 
         //组件设计器生成的代码
         #region Windows Form Designer generated code
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
@@ -344,7 +339,6 @@ namespace CCWin.SkinControl
         }
         #endregion
         // 构造方法
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FrmCapture()
         {
 
@@ -380,7 +374,6 @@ namespace CCWin.SkinControl
         /// <summary>
         /// rcTxt receives the pasted result on Ok or double-click.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FrmCapture(RtfRichTextBox rcTxt)
         {
 
@@ -413,7 +406,6 @@ namespace CCWin.SkinControl
 
 
         //销毁方法
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Destroy()
         {
             // The working bitmaps are disposed here when the form closes.
@@ -429,21 +421,17 @@ namespace CCWin.SkinControl
         }
         public bool IsCaptureCursor
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _isCaptureCursor; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _isCaptureCursor = value; }
         }
 
         public bool ImgProcessBoxIsShowInfo
         {
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return sImgProcessBox.IsShowInfo;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 sImgProcessBox.IsShowInfo = value;
@@ -452,12 +440,10 @@ namespace CCWin.SkinControl
 
         public Color ImgProcessBoxDotColor
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return sImgProcessBox.DotColor;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 sImgProcessBox.DotColor = value;
@@ -466,12 +452,10 @@ namespace CCWin.SkinControl
 
         public Color ImgProcessBoxLineColor
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return sImgProcessBox.LineColor;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 sImgProcessBox.LineColor = value;
@@ -480,12 +464,10 @@ namespace CCWin.SkinControl
 
         public Size ImgProcessBoxMagnifySize
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return sImgProcessBox.MagnifySize;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 sImgProcessBox.MagnifySize = value;
@@ -494,18 +476,15 @@ namespace CCWin.SkinControl
 
         public int ImgProcessBoxMagnifyTimes
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return sImgProcessBox.MagnifyTimes;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 sImgProcessBox.MagnifyTimes = value;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitToolBars()
         {
             panToolBar.Visible = false;
@@ -548,7 +527,6 @@ namespace CCWin.SkinControl
         }
 
  
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void FrmCapture_Load(object sender, EventArgs e)
         {
            
@@ -575,7 +553,6 @@ namespace CCWin.SkinControl
      
 
         //截屏
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void mh_MHookEvent(object sender, MHookEventArgs e)
         {
            
@@ -628,7 +605,6 @@ namespace CCWin.SkinControl
         }
 
         //工具栏单击事件
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ToolBar_Click(object sender, EventArgs e)
         {
             // The size and colour panel shows only while the clicked tool is active. During that
@@ -644,7 +620,6 @@ namespace CCWin.SkinControl
         }
 
         //窗口重绘时重绘底图
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void sImgProcessBox_Paint(object sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics;
@@ -659,7 +634,6 @@ namespace CCWin.SkinControl
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void sImgProcessBox_MouseDown(object sender, MouseEventArgs e)
         {
             // Any cursor other than SizeAll or Default means a resize handle is in use, so the
@@ -702,7 +676,6 @@ namespace CCWin.SkinControl
             pt = e.Location;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void sImgProcessBox_MouseMove(object sender, MouseEventArgs e)
         {
             endmousePoint = e.Location;
@@ -790,7 +763,6 @@ namespace CCWin.SkinControl
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void sImgProcessBox_MouseUp(object sender, MouseEventArgs e)
         {
 
@@ -845,7 +817,6 @@ namespace CCWin.SkinControl
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void txtText_TextChanged(object sender, EventArgs e)
         {
             Size size = TextRenderer.MeasureText(txtText.Text, txtText.Font);
@@ -854,7 +825,6 @@ namespace CCWin.SkinControl
             txtText.Size = size.IsEmpty ? new Size(50, txtText.Font.Height) : size;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void txtText_Validating(object sender, CancelEventArgs e)
         {
             // Validating fires when the text box loses focus. Blank text is discarded. Any other
@@ -882,7 +852,6 @@ namespace CCWin.SkinControl
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void txtText_Resize(object sender, EventArgs e)
         {
             // Text size follows the size buttons: 10, 12 or 14 points.
@@ -895,7 +864,6 @@ namespace CCWin.SkinControl
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void btnCancel_Click(object sender, EventArgs e)
         {
             using (Graphics g = Graphics.FromImage(_currentLayerBitmap))
@@ -937,7 +905,6 @@ namespace CCWin.SkinControl
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void btnSave_Click(object sender, EventArgs e)
         {
             SaveFileDialog dialog = new SaveFileDialog();
@@ -972,7 +939,6 @@ namespace CCWin.SkinControl
             }
 
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void btnOk_Click(object sender, EventArgs e)
         {
             // The result goes through the clipboard, and the rich text box, when given, pastes it
@@ -984,7 +950,6 @@ namespace CCWin.SkinControl
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void sImgProcessBox_DoubleClick(object sender, EventArgs e)
         {
 
@@ -995,7 +960,6 @@ namespace CCWin.SkinControl
             this.Close();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void timer_Tick(object sender, EventArgs e)
         {
             // Every 500 ms the magnifier refreshes in hover mode, even when the hook reports no
@@ -1010,7 +974,6 @@ namespace CCWin.SkinControl
 
         //-----------------------------------逻辑处理类----------------------------------//
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetUnderneathRect()
         {
             // 获取当前鼠标指针的坐标
@@ -1052,7 +1015,6 @@ namespace CCWin.SkinControl
             }
         }
         //获取屏幕截图
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Bitmap GetScreenAreaImage()
         {
             var bmp = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
@@ -1088,7 +1050,6 @@ namespace CCWin.SkinControl
         }
 
         //div工具栏显示位置控制
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PlaceToolBars()
         {
             int xPt = sImgProcessBox.SelectedRectangle.Left;
@@ -1128,7 +1089,6 @@ namespace CCWin.SkinControl
             panSizeColor.Top = sImgProcessBox.SelectedRectangle.Top > yPt ? yPt - panelHeight : panToolBar.Bottom + 2;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsAnyToolActive()
         {
             // True when any drawing tool is active.
@@ -1136,14 +1096,12 @@ namespace CCWin.SkinControl
         }
 
         //将当前选择的层改为未选择
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UncheckTools()
         {
             btnRect.isActive = btnEllipse.isActive = btnArrow.isActive = btnBrush.isActive = btnText.isActive = false;
         }
 
         //保存当前的图片
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveCurrentBitmap()
         {
             if (this.IsDisposed)
@@ -1157,7 +1115,6 @@ namespace CCWin.SkinControl
             _listBitmap.Add(_currentBitmap.Clone(new Rectangle(0, 0, _currentBitmap.Width, _currentBitmap.Height), _currentBitmap.PixelFormat));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetTimeStamp()
         {
             DateTime now = DateTime.Now;
@@ -1166,7 +1123,6 @@ namespace CCWin.SkinControl
             return now.Date.ToShortDateString().Replace("/", "") + "_" + now.ToLongTimeString().Replace(":", "");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void cbFontSize_ColorChangedEvent(object sender, ColorChangedEventArgs e)
         {
             txtText.ForeColor = e.Color;
