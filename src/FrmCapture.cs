@@ -521,7 +521,7 @@ namespace CCWin.SkinControl
             this.txtText.Visible = false;
             this.txtText.ForeColor = Color.Red;
 
-            this.cbColor.ColorChangedEvent += cbFontSize_ColorChangedEvent;
+            this.cbColor.ColorChangedEvent += cbColor_ColorChangedEvent;
 
            
         }
@@ -1123,7 +1123,7 @@ namespace CCWin.SkinControl
             return now.Date.ToShortDateString().Replace("/", "") + "_" + now.ToLongTimeString().Replace(":", "");
         }
 
-        private void cbFontSize_ColorChangedEvent(object sender, ColorChangedEventArgs e)
+        private void cbColor_ColorChangedEvent(object sender, ColorChangedEventArgs e)
         {
             txtText.ForeColor = e.Color;
         }
